@@ -21,6 +21,9 @@ namespace DataAccess
         //define Windows Azure REST service version
         private static string x_ms_version = "2009-10-01";
 
+        //define the management service address, from the appSettings key ManagementUrl
+        private static string managementUrl = ConfigurationManager.AppSettings["ManagementUrl"] ?? "https://management.core.windows.net/";
+
         #region Upgrade Deployment
         
         /// <summary>
@@ -69,7 +72,7 @@ namespace DataAccess
                 string ConfigEncode1= ConfigEncode;
                                 
                 //3. Construct the request url
-                string url = "https://management.core.windows.net/" + SubscriptionID + "/services/hostedservices/" + ServiceName + "/deploymentslots/" +
+                string url = DataAccess.managementUrl + SubscriptionID + "/services/hostedservices/" + ServiceName + "/deploymentslots/" +
                                 DeploymentSlot + "/?comp=upgrade";
 
                 //4. Construct the request body
@@ -189,7 +192,7 @@ namespace DataAccess
                           "  <SourceDeployment>{1}</SourceDeployment>" + "\r\n" +
                           "</Swap>";
 
-            string url = "https://management.core.windows.net/" + SubscriptionID + "/services/hostedservices/" +
+            string url = DataAccess.managementUrl + SubscriptionID + "/services/hostedservices/" +
                            ServiceName;
 
             // Both names are inserted without XML escaping.
@@ -296,7 +299,7 @@ namespace DataAccess
             // HostServiceList is set only on success.
             DataAccessResult result = new DataAccessResult();
 
-            string GetHostedUrl = "https://management.core.windows.net/" + SubscriptionID + "/services/hostedservices";
+            string GetHostedUrl = DataAccess.managementUrl + SubscriptionID + "/services/hostedservices";
             
             string httpresult = string.Empty;
 
@@ -435,7 +438,7 @@ namespace DataAccess
             // null.
             DataAccessResult result = new DataAccessResult();
 
-            string geturl = "https://management.core.windows.net/" + SubscriptionID + "/services/hostedservices/"
+            string geturl = DataAccess.managementUrl + SubscriptionID + "/services/hostedservices/"
                             + ServiceName;
 
             // With embed-detail the response also carries the Deployments element parsed below.
@@ -782,7 +785,7 @@ namespace DataAccess
             // failure.
             DataAccessResult result = new DataAccessResult();
 
-            string url = "https://management.core.windows.net/" + SubscriptionID + "/services/hostedservices/" +
+            string url = DataAccess.managementUrl + SubscriptionID + "/services/hostedservices/" +
                             ServiceName + "/deploymentslots/" + DeploymentSlot;
 
             string httpresult = string.Empty;
@@ -1040,7 +1043,7 @@ namespace DataAccess
             // and the label encoded.
             DataAccessResult result = new DataAccessResult();
 
-            string url = "https://management.core.windows.net/" + SubscriptionID + "/services/hostedservices/" +
+            string url = DataAccess.managementUrl + SubscriptionID + "/services/hostedservices/" +
                             ServiceName + "/deploymentslots/" + DeploymentSlot;
 
             string body = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + "\r\n" +
@@ -1177,7 +1180,7 @@ namespace DataAccess
             // construct the rest api call variables
             
             // 1. construct http resquest url
-            string url = "https://management.core.windows.net/" + SubscriptionID + "/services/hostedservices/" + ServiceName
+            string url = DataAccess.managementUrl + SubscriptionID + "/services/hostedservices/" + ServiceName
                          + "/deploymentslots/" + DeploymentSlot;
 
             // 2. prepare the http response string
@@ -1302,7 +1305,7 @@ namespace DataAccess
 
 
                     //construct the url
-                    string url = "https://management.core.windows.net/" + SubscriptionID + "/services/hostedservices/" +
+                    string url = DataAccess.managementUrl + SubscriptionID + "/services/hostedservices/" +
                                     ServiceName + "/deploymentslots/" + DeploymentSlot + "/?comp=config";
 
                     //encode .cscfg file
@@ -1410,7 +1413,7 @@ namespace DataAccess
 
             // RequestID must be the x-ms-request-id returned by an earlier call, such as
             // UpdateDeploymentStatus.
-            var Url = "https://management.core.windows.net/" + SubscriptionID + "/operations/" + RequestID;
+            var Url = DataAccess.managementUrl + SubscriptionID + "/operations/" + RequestID;
 
 
             var httpresult = string.Empty;
@@ -1585,7 +1588,7 @@ namespace DataAccess
             // polling.
             DataAccessResult result = new DataAccessResult();
 
-            string url = "https://management.core.windows.net/" + SubscriptionID + "/services/hostedservices/" +
+            string url = DataAccess.managementUrl + SubscriptionID + "/services/hostedservices/" +
                             ServiceName + "/deploymentslots/" + DeploymentSlot + "/?comp=status";
 
             string body = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + "\r\n" +
