@@ -84,10 +84,12 @@ namespace DataAccess
                               "  <Label>{3}</Label>" + "\r\n" +
                               "  <RoleToUpgrade></RoleToUpgrade>" + "\r\n" +
                               "</UpgradeDeployment>";
-                // {0} to {3} are filled with mode, package URL, base64 configuration and label, in
-                // that order, without XML escaping. A '<' or '&' in mode, PkgURL or Label
-                // therefore yields a malformed body. The label goes in exactly as given, unlike
-                // CreateDeploy, which base64-encodes it first.
+                // convert the label to base64, as CreateDeploy does
+                Label = Convert.ToBase64String(Encoding.Default.GetBytes(Label));
+
+                // {0} to {3} are filled with mode, package URL, base64 configuration and base64
+                // label, in that order, without XML escaping. A '<' or '&' in mode or PkgURL
+                // therefore yields a malformed body.
                 string bodystr = string.Format(body, mode, PkgURL, ConfigEncode1, Label);
 
                 //5. prepare the http headers
@@ -208,12 +210,10 @@ namespace DataAccess
 
                 header.Add("x-ms-version", DataAccess.x_ms_version);
 
-                X509Certificate2 cert = new X509Certificate2();
-
-                // Import loads the certificate from a file path, as CreateFromCertFile does in the
-                // other methods. Either way, the certificate is attached for client authentication
-                // of the management call.
-                cert.Import(CertificatePath);
+                // The constructor loads the certificate from a file path, as CreateFromCertFile does
+                // in the other methods. Either way, the certificate is attached for client
+                // authentication of the management call.
+                X509Certificate2 cert = new X509Certificate2(CertificatePath);
                 
                 HttpWebRequest httprequest = (HttpWebRequest)WebRequest.Create(url);
                 httprequest.Method = "POST";
@@ -1327,11 +1327,9 @@ namespace DataAccess
 
                         headers.Add("x-ms-version", DataAccess.x_ms_version);
 
-                        X509Certificate2 cert = new X509Certificate2();
-
                         // The certificate is loaded from the file at CertificatePath and attached
                         // to the request as its client credential.
-                        cert.Import(CertificatePath);
+                        X509Certificate2 cert = new X509Certificate2(CertificatePath);
 
                         HttpWebRequest httprequest = (HttpWebRequest)WebRequest.Create(url);
 

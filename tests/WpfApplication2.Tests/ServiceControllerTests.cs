@@ -216,6 +216,58 @@ namespace WpfApplication2.Tests
             Assert.False(GetDeployment("delete", "Staging").IsOperationSuccessful);
         }
 
+        [Fact]
+        public void SwapExchangesTheDeploymentsOfTheSlots()
+        {
+            CreateDeployment("swap", "Production", "blue");
+            CreateDeployment("swap", "Staging", "green");
+
+            ServiceControllerEventArgs e = Wait(h => controller.SwapComplete += h,
+                                                () => controller.SwapAsync(SubscriptionID, CertificatePath, "swap", "blue", "green", null));
+
+            Assert.Null(e.error);
+            Assert.True(e.IsOperationSuccessful);
+            Assert.Equal("green", GetDeployment("swap", "Production").DeploymentProperty.Name);
+            Assert.Equal("blue", GetDeployment("swap", "Staging").DeploymentProperty.Name);
+        }
+
+        [Fact]
+        public void ChangeConfigurationSendsTheEditedText()
+        {
+            CreateDeployment("config", "Production", "config-v1");
+            string text = File.ReadAllText(ConfigFile).Replace("count=\"2\"", "count=\"3\"");
+
+            ServiceControllerEventArgs e = Wait(h => controller.ChangeConfigFileComplete += h,
+                                                () => controller.ChangeConfigurationFileAsync(SubscriptionID, CertificatePath, "config", "Production", text, null));
+
+            Assert.Null(e.error);
+            Assert.True(e.IsOperationSuccessful);
+            DeploymentProperty deployment = GetDeployment("config", "Production").DeploymentProperty;
+            Assert.Equal(text, Decode(deployment.Configuration));
+            Assert.Equal(3, deployment.RoleInstanceList.Count);
+        }
+
+        [Fact]
+        public void UpgradeReplacesTheLabelAndTheConfiguration()
+        {
+            CreateDeployment("upgrade", "Staging", "upgrade-v1");
+            string upgradeFile = Path.GetTempFileName();
+            File.WriteAllText(upgradeFile, File.ReadAllText(ConfigFile).Replace("count=\"2\"", "count=\"1\""));
+
+            ServiceControllerEventArgs e = Wait(h => controller.UpgradeDeploymentComplete += h,
+                                                () => controller.UpgradeDeploymentAsync(SubscriptionID, CertificatePath, "upgrade", "Staging", "Auto",
+                                                                                        PackageUrl, upgradeFile, "v2", string.Empty, null));
+
+            Assert.Null(e.error);
+            Assert.True(e.IsOperationSuccessful);
+            ServiceControllerEventArgs upgraded = GetDeployment("upgrade", "Staging");
+            Assert.Null(upgraded.error);
+            Assert.Equal("v2", upgraded.DeploymentProperty.Label);
+            Assert.Equal(File.ReadAllText(upgradeFile), Decode(upgraded.DeploymentProperty.Configuration));
+            Assert.Single(upgraded.DeploymentProperty.RoleInstanceList);
+            File.Delete(upgradeFile);
+        }
+
         #endregion
 
         #region error paths
@@ -250,6 +302,20 @@ namespace WpfApplication2.Tests
             Assert.False(e.IsOperationSuccessful);
             Assert.IsType<FileNotFoundException>(e.error);
             Assert.False(GetDeployment("empty", "Production").IsOperationSuccessful);
+        }
+
+        [Fact]
+        public void ChangeConfigurationWithTextThatIsNoServiceConfigurationFails()
+        {
+            CreateDeployment("badconfig", "Production", "badconfig-v1");
+
+            ServiceControllerEventArgs e = Wait(h => controller.ChangeConfigFileComplete += h,
+                                                () => controller.ChangeConfigurationFileAsync(SubscriptionID, CertificatePath, "badconfig", "Production",
+                                                                                              "not a service configuration", null));
+
+            Assert.False(e.IsOperationSuccessful);
+            Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)Assert.IsType<WebException>(e.error).Response).StatusCode);
+            Assert.Equal(File.ReadAllText(ConfigFile), Decode(GetDeployment("badconfig", "Production").DeploymentProperty.Configuration));
         }
 
         #endregion
