@@ -270,6 +270,10 @@ namespace WpfApplication2
 
             TreeViewItem trParent = (TreeViewItem)item.Parent;
             ServiceName = trParent.Header.ToString();
+            // another service's properties are requested, so a slot left over from an earlier
+            // pair with a failed slot must not complete the next pair
+            IsProductionPropertyComplete = false;
+            IsStagingPropertyComplete = false;
             if (trParent != null)
             {
                 MainGrid.Children.Remove(hsp1);
