@@ -63,6 +63,8 @@ namespace DataAccess
                 // Convert.ToInt32 throws OverflowException for a file longer than int.MaxValue
                 // bytes; the general catch below reports that as a failed result.
                 fstream.Read(binfile,0,Convert.ToInt32(fstream.Length));
+
+                fstream.Close();
                 
                 // convert it to base64
                 string ConfigEncode = Convert.ToBase64String(binfile);
@@ -82,15 +84,15 @@ namespace DataAccess
                               "  <PackageUrl>{1}</PackageUrl>" + "\r\n" +
                               "  <Configuration>{2}</Configuration>" + "\r\n" +
                               "  <Label>{3}</Label>" + "\r\n" +
-                              "  <RoleToUpgrade></RoleToUpgrade>" + "\r\n" +
+                              "  <RoleToUpgrade>{4}</RoleToUpgrade>" + "\r\n" +
                               "</UpgradeDeployment>";
                 // convert the label to base64, as CreateDeploy does
                 Label = Convert.ToBase64String(Encoding.Default.GetBytes(Label));
 
-                // {0} to {3} are filled with mode, package URL, base64 configuration and base64
-                // label, in that order, without XML escaping. A '<' or '&' in mode or PkgURL
-                // therefore yields a malformed body.
-                string bodystr = string.Format(body, mode, PkgURL, ConfigEncode1, Label);
+                // {0} to {4} are filled with mode, package URL, base64 configuration, base64
+                // label and role to upgrade, in that order, without XML escaping. A '<' or '&' in
+                // mode, PkgURL or RoletoUpgrade therefore yields a malformed body.
+                string bodystr = string.Format(body, mode, PkgURL, ConfigEncode1, Label, RoletoUpgrade);
 
                 //5. prepare the http headers
                 string returnvalue = string.Empty;
@@ -1065,6 +1067,8 @@ namespace DataAccess
 
                 fstream.Read(binfile, 0, Convert.ToInt32(fstream.Length));
 
+                fstream.Close();
+
                 // Base64 of the raw file bytes: 3 input bytes become 4 characters, so a 1,000-byte
                 // file yields 1,336 characters.
                 string ConfigEncode = Convert.ToBase64String(binfile);
@@ -1290,7 +1294,7 @@ namespace DataAccess
         /// <param name="CertificatePath">Certificate file path</param>
         /// <param name="ServiceName">Windows Azure service name</param>
         /// <param name="DeploymentSlot">Deployment slot</param>
-        /// <param name="ConfigFile">Target .cscfg file</param>
+        /// <param name="ConfigFile">Text of the target .cscfg file</param>
         /// <returns></returns>
                 public DataAccessResult ChangeConfigFile(string SubscriptionID, string CertificatePath, string ServiceName,
                                     string DeploymentSlot, string ConfigFile)
@@ -1309,7 +1313,7 @@ namespace DataAccess
                                     ServiceName + "/deploymentslots/" + DeploymentSlot + "/?comp=config";
 
                     //encode .cscfg file
-                    byte[] encodeddatebyte = Encoding.ASCII.GetBytes(ConfigFile);
+                    byte[] encodeddatebyte = Encoding.UTF8.GetBytes(ConfigFile);
 
                     string encodeddata = Convert.ToBase64String(encodeddatebyte);
 

@@ -313,13 +313,13 @@ namespace WpfApplication2
     public static class HelperClass
     {
         /// <summary>
-        /// Decodes Base64 and reads the bytes as ASCII, so bytes above 127 come out as '?'.
+        /// Decodes Base64 and reads the bytes as UTF-8, as ChangeConfigFile encodes the text.
         /// Example: "SGk=" becomes "Hi". Invalid Base64 throws FormatException.
         /// </summary>
         public static string ConvertBase64toString(string s1)
         {
             byte[] b = Convert.FromBase64String(s1);
-            s1 = System.Text.Encoding.ASCII.GetString(b);
+            s1 = System.Text.Encoding.UTF8.GetString(b);
             return s1;
         }
     }

@@ -279,7 +279,8 @@ namespace ManagementService
         }
 
         /// <summary>
-        /// ?comp=config, ?comp=status and ?comp=upgrade
+        /// ?comp=config, ?comp=status and ?comp=upgrade, which refuses a RoleToUpgrade that the
+        /// deployment lacks
         /// </summary>
         private void Change(Deployment deployment, string comp, XElement body)
         {
@@ -299,6 +300,11 @@ namespace ManagementService
                     break;
 
                 case "upgrade":
+                    string role = Field(body, "RoleToUpgrade");
+                    if (!string.IsNullOrEmpty(role) && !Roles(deployment.Configuration).Any(r => r.Key == role))
+                    {
+                        throw new Refusal(400, "BadRequest", "The deployment has no role named " + role + ".");
+                    }
                     deployment.Configuration = Configuration(body);
                     deployment.PackageUrl = Field(body, "PackageUrl");
                     deployment.Label = Field(body, "Label");

@@ -180,6 +180,8 @@ namespace WpfApplication2.Tests
             Assert.Equal("create-v1", deployment.Name);
             Assert.Equal("create-v1 label", deployment.Label);
             Assert.Equal(File.ReadAllText(ConfigFile), Decode(deployment.Configuration));
+            // the configuration file is closed again
+            new FileStream(ConfigFile, FileMode.Open, FileAccess.Read, FileShare.None).Close();
         }
 
         [Fact]
@@ -235,7 +237,7 @@ namespace WpfApplication2.Tests
         public void ChangeConfigurationSendsTheEditedText()
         {
             CreateDeployment("config", "Production", "config-v1");
-            string text = File.ReadAllText(ConfigFile).Replace("count=\"2\"", "count=\"3\"");
+            string text = File.ReadAllText(ConfigFile).Replace("count=\"2\"", "count=\"3\"").Replace("Hello", "Grüße");
 
             ServiceControllerEventArgs e = Wait(h => controller.ChangeConfigFileComplete += h,
                                                 () => controller.ChangeConfigurationFileAsync(SubscriptionID, CertificatePath, "config", "Production", text, null));
@@ -265,6 +267,16 @@ namespace WpfApplication2.Tests
             Assert.Equal("v2", upgraded.DeploymentProperty.Label);
             Assert.Equal(File.ReadAllText(upgradeFile), Decode(upgraded.DeploymentProperty.Configuration));
             Assert.Single(upgraded.DeploymentProperty.RoleInstanceList);
+            // the configuration file is closed again
+            new FileStream(upgradeFile, FileMode.Open, FileAccess.Read, FileShare.None).Close();
+
+            // the role to upgrade reaches the service, which refuses a role that the deployment lacks
+            e = Wait(h => controller.UpgradeDeploymentComplete += h,
+                     () => controller.UpgradeDeploymentAsync(SubscriptionID, CertificatePath, "upgrade", "Staging", "Auto",
+                                                             PackageUrl, upgradeFile, "v3", "NoSuchRole", null));
+            Assert.False(e.IsOperationSuccessful);
+            Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)Assert.IsType<WebException>(e.error).Response).StatusCode);
+            Assert.Equal("v2", GetDeployment("upgrade", "Staging").DeploymentProperty.Label);
             File.Delete(upgradeFile);
         }
 
