@@ -11,7 +11,7 @@ namespace ServiceController
     public delegate DataAccess.DataAccessResult SwapDelegate(string SubscriptionID, string CertificatePath, string ServiceName, string ProductionName, string SourceDeploymentName);
     public delegate DataAccess.DataAccessResult UpdateDeploymentStatusDelegate(string SubscriptionID, string CertificatePath, string ServiceName, string DeploymentSlot, string Status);
     public delegate DataAccess.DataAccessResult UpgradeDeploymentDelegate(string SubscriptionID, string CertificatePath, string ServiceName, string DeploymentSlot, string mode, string PkgURL, string ConfigFile, string Label, string RoletoUpgrade);
-    public delegate DataAccess.DataAccessResult GetOperationStatusDelegate(string SubscriptionID, string CertificatePath, string ReqestID);
+    public delegate DataAccess.DataAccessResult GetOperationStatusDelegate(string SubscriptionID, string CertificatePath, string RequestID);
 
     public partial class ServiceController
     {
@@ -28,12 +28,12 @@ namespace ServiceController
 
         #region GetOperationStatus
         //Gets the Status of Create,Delete,Upder Deployment and Swap Operations
-        public void GetOperationStatusAsync(string SubscriptionID, string CertificatePath, string ReqestID, object UserState)
+        public void GetOperationStatusAsync(string SubscriptionID, string CertificatePath, string RequestID, object UserState)
         {
             // Runs GetOperationStatus on a thread-pool thread through the delegate's BeginInvoke
             // and returns at once. GetOperationStatusComplete is raised from that pool thread, not
             // from the caller's thread, so handlers that touch UI must marshal back themselves.
-            _GetOperationStatusDelegate.BeginInvoke(SubscriptionID, CertificatePath, ReqestID, GetOperationStatusCallback, UserState);
+            _GetOperationStatusDelegate.BeginInvoke(SubscriptionID, CertificatePath, RequestID, GetOperationStatusCallback, UserState);
         }
 
         /// <summary>
@@ -43,9 +43,6 @@ namespace ServiceController
         /// </summary>
         private void GetOperationStatusCallback(IAsyncResult ar)
         {
-            // This cast only holds because the IAsyncResult came from a delegate BeginInvoke. The
-            // variable is never read afterwards.
-            System.Runtime.Remoting.Messaging.AsyncResult ar1 = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
             DataAccess.DataAccessResult DAR = _GetOperationStatusDelegate.EndInvoke(ar);
 
             ServiceControllerEventArgs args = new ServiceControllerEventArgs();
@@ -64,10 +61,9 @@ namespace ServiceController
         /// Worker body bound to _GetOperationStatusDelegate in the constructor. It runs on the pool
         /// thread and blocks there until the data layer returns.
         /// </summary>
-        private DataAccess.DataAccessResult GetOperationStatus(string SubscriptionID, string CertificatePath, string ReqestID)
+        private DataAccess.DataAccessResult GetOperationStatus(string SubscriptionID, string CertificatePath, string RequestID)
         {
-            DataAccess.DataAccessResult Dar = da.GetOperationStatus(SubscriptionID, CertificatePath, ReqestID);
-            return Dar;
+            return da.GetOperationStatus(SubscriptionID, CertificatePath, RequestID);
         }
         #endregion
 
@@ -82,7 +78,6 @@ namespace ServiceController
 
         private void UpdateDeploymentStatusCallback(IAsyncResult ar)
         {
-            System.Runtime.Remoting.Messaging.AsyncResult ar1 = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
             DataAccess.DataAccessResult DAR = _UpdateDeploymentStatusDelegate.EndInvoke(ar);
 
             ServiceControllerEventArgs args = new ServiceControllerEventArgs();
@@ -90,7 +85,7 @@ namespace ServiceController
             args.UserState = ar.AsyncState;
             args.IsOperationSuccessful = DAR.IsOperationSuccessful;
             // RequestID is copied only for this operation. It is the value that can later be
-            // handed to GetOperationStatusAsync as ReqestID to poll the outcome.
+            // handed to GetOperationStatusAsync as RequestID to poll the outcome.
             args.RequestID = DAR.RequestID;
             OnUpdateDeploymentStatusComplete(args);
         }
@@ -101,8 +96,7 @@ namespace ServiceController
         /// </summary>
         private DataAccess.DataAccessResult UpdateDeploymentStatus(string SubscriptionID, string CertificatePath, string ServiceName, string DeploymentSlot, string Status)
         {
-            DataAccess.DataAccessResult Dar = da.UpdateDeploymentStatus(SubscriptionID, CertificatePath, ServiceName, DeploymentSlot, Status);
-            return Dar;
+            return da.UpdateDeploymentStatus(SubscriptionID, CertificatePath, ServiceName, DeploymentSlot, Status);
         }
         #endregion
 
@@ -118,7 +112,6 @@ namespace ServiceController
 
         private void DeleteDeploymentCallback(IAsyncResult ar)
         {
-            System.Runtime.Remoting.Messaging.AsyncResult ar1 = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
             DataAccess.DataAccessResult DAR = _DeleteDeploymentDelegate.EndInvoke(ar);
 
             ServiceControllerEventArgs args = new ServiceControllerEventArgs();
@@ -133,8 +126,7 @@ namespace ServiceController
         /// </summary>
         private DataAccess.DataAccessResult DeleteDeployment(string SubscriptionID, string CertificatePath, string ServiceName, string DeploymentSlot)
         {
-            DataAccess.DataAccessResult Dar = da.DeleteDeployment(SubscriptionID, CertificatePath, ServiceName, DeploymentSlot);
-            return Dar;
+            return da.DeleteDeployment(SubscriptionID, CertificatePath, ServiceName, DeploymentSlot);
         }
         #endregion
 
@@ -147,7 +139,6 @@ namespace ServiceController
 
         private void GetDeploymentPropertyCallBack(IAsyncResult ar)
         {
-            System.Runtime.Remoting.Messaging.AsyncResult ar1 = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
             DataAccess.DataAccessResult DAR = _GetDeploymentPropertyDelegate.EndInvoke(ar);
 
             ServiceControllerEventArgs args = new ServiceControllerEventArgs();
@@ -181,7 +172,6 @@ namespace ServiceController
         private void GetHostServicePropertyCallBack(IAsyncResult ar)
         {
 
-            System.Runtime.Remoting.Messaging.AsyncResult ar1 = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
             DataAccess.DataAccessResult DAR = _GetHostServicePropertyDelegate.EndInvoke(ar);
             ServiceControllerEventArgs args = new ServiceControllerEventArgs();
             // The data layer names this field ServiceProperty while the event args name it
@@ -213,7 +203,6 @@ namespace ServiceController
 
         private void CreateDeployCallback(IAsyncResult ar)
         {
-            System.Runtime.Remoting.Messaging.AsyncResult ar1 = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
             DataAccess.DataAccessResult DAR = _CreateDeployDelegate.EndInvoke(ar);
 
             ServiceControllerEventArgs args = new ServiceControllerEventArgs();
@@ -228,8 +217,7 @@ namespace ServiceController
         /// </summary>
         private DataAccess.DataAccessResult CreateDeploy(string SubscriptionID, string CertificatePath, string ServiceName, string DeploymentSlot, string DeployName, string PkgUrl, string ConfigFile, string Label)
         {
-            DataAccess.DataAccessResult Dar = da.CreateDeploy(SubscriptionID, CertificatePath, ServiceName, DeploymentSlot, DeployName, PkgUrl, ConfigFile, Label);
-            return Dar;
+            return da.CreateDeploy(SubscriptionID, CertificatePath, ServiceName, DeploymentSlot, DeployName, PkgUrl, ConfigFile, Label);
         }
         #endregion
 
@@ -242,7 +230,6 @@ namespace ServiceController
 
         private void GetListHostServiceCallback(IAsyncResult ar)
         {
-            System.Runtime.Remoting.Messaging.AsyncResult ar1 = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
             DataAccess.DataAccessResult DAR = _ListHostServiceDelegate.EndInvoke(ar);
 
             ServiceControllerEventArgs args = new ServiceControllerEventArgs();
@@ -260,8 +247,7 @@ namespace ServiceController
         /// </summary>
         private DataAccess.DataAccessResult GetListHostServices(string SubscriptionID, string CertificatePath)
         {
-            DataAccess.DataAccessResult Dar = da.GetListHostServices(SubscriptionID, CertificatePath);
-            return Dar;
+            return da.GetListHostServices(SubscriptionID, CertificatePath);
         }
         #endregion
 
@@ -276,7 +262,6 @@ namespace ServiceController
 
         private void ChangeConfigurationFileCallback(IAsyncResult ar)
         {
-            System.Runtime.Remoting.Messaging.AsyncResult ar1 = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
             DataAccess.DataAccessResult DAR = _ChangeConfigurationFileDelegate.EndInvoke(ar);
 
             ServiceControllerEventArgs args = new ServiceControllerEventArgs();
@@ -291,8 +276,7 @@ namespace ServiceController
         /// </summary>
         private DataAccess.DataAccessResult ChangeConfigurationFile(string SubscriptionID, string CertificatePath, string ServiceName, string DeploymentSlot, string ConfigFile)
         {
-            DataAccess.DataAccessResult Dar = da.ChangeConfigFile(SubscriptionID, CertificatePath, ServiceName, DeploymentSlot, ConfigFile);
-            return Dar;
+            return da.ChangeConfigFile(SubscriptionID, CertificatePath, ServiceName, DeploymentSlot, ConfigFile);
         }
         #endregion       
 
@@ -308,7 +292,6 @@ namespace ServiceController
 
         private void UpgradeDeploymentCallback(IAsyncResult ar)
         {
-            System.Runtime.Remoting.Messaging.AsyncResult ar1 = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
             DataAccess.DataAccessResult DAR = _UpgradeDeploymentDelegate.EndInvoke(ar);
 
             ServiceControllerEventArgs args = new ServiceControllerEventArgs();
@@ -323,8 +306,7 @@ namespace ServiceController
         /// </summary>
         private DataAccess.DataAccessResult UpgradeDeployment(string SubscriptionID, string CertificatePath, string ServiceName, string DeploymentSlot, string mode, string PkgURL, string ConfigFile, string Label, string RoletoUpgrade)
         {
-            DataAccess.DataAccessResult Dar = da.UpgradeDeployment(SubscriptionID, CertificatePath, ServiceName, DeploymentSlot, mode, PkgURL, ConfigFile, Label, RoletoUpgrade);
-            return Dar;
+            return da.UpgradeDeployment(SubscriptionID, CertificatePath, ServiceName, DeploymentSlot, mode, PkgURL, ConfigFile, Label, RoletoUpgrade);
         }
         #endregion
 
@@ -340,7 +322,6 @@ namespace ServiceController
 
         private void SwapCallback(IAsyncResult ar)
         {
-            System.Runtime.Remoting.Messaging.AsyncResult ar1 = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
             DataAccess.DataAccessResult DAR = _SwapDelegate.EndInvoke(ar);
 
             ServiceControllerEventArgs args = new ServiceControllerEventArgs();
@@ -355,8 +336,7 @@ namespace ServiceController
         /// </summary>
         private DataAccess.DataAccessResult Swap(string SubscriptionID, string CertificatePath, string ServiceName, string ProductionName, string SourceDeploymentName)
         {
-            DataAccess.DataAccessResult Dar = da.Swap(SubscriptionID, CertificatePath, ServiceName, ProductionName, SourceDeploymentName);
-            return Dar;
+            return da.Swap(SubscriptionID, CertificatePath, ServiceName, ProductionName, SourceDeploymentName);
         }
         #endregion
     }
