@@ -68,10 +68,6 @@ namespace DataAccess
                 
                 // convert it to base64
                 string ConfigEncode = Convert.ToBase64String(binfile);
-                
-                // Strings are immutable, so this only copies the reference; the body uses the same
-                // base64 text.
-                string ConfigEncode1= ConfigEncode;
                                 
                 //3. Construct the request url
                 string url = DataAccess.managementUrl + SubscriptionID + "/services/hostedservices/" + ServiceName + "/deploymentslots/" +
@@ -92,10 +88,9 @@ namespace DataAccess
                 // {0} to {4} are filled with mode, package URL, base64 configuration, base64
                 // label and role to upgrade, in that order, without XML escaping. A '<' or '&' in
                 // mode, PkgURL or RoletoUpgrade therefore yields a malformed body.
-                string bodystr = string.Format(body, mode, PkgURL, ConfigEncode1, Label, RoletoUpgrade);
+                string bodystr = string.Format(body, mode, PkgURL, ConfigEncode, Label, RoletoUpgrade);
 
                 //5. prepare the http headers
-                string returnvalue = string.Empty;
 
                 NameValueCollection headers = new NameValueCollection();
                 // Every request carries the same x-ms-version header, which selects the request
@@ -933,7 +928,7 @@ namespace DataAccess
 
                                     foreach (var instance in child.Elements())
                                     {
-                                        var roleinstnace = new RoleInstance();
+                                        var roleinstance = new RoleInstance();
 
                                         foreach (var v in instance.Elements())
                                         {
@@ -946,13 +941,13 @@ namespace DataAccess
 
                                                 case "rolename":
 
-                                                    roleinstnace.RoleName = value;
+                                                    roleinstance.RoleName = value;
 
                                                     break;
 
                                                 case "instancename":
 
-                                                    roleinstnace.InstanceName = value;
+                                                    roleinstance.InstanceName = value;
 
                                                     break;
 
@@ -960,7 +955,7 @@ namespace DataAccess
 
                                                     // InstanceStatus from the response goes into
                                                     // InstanceState.
-                                                    roleinstnace.InstanceState = value;
+                                                    roleinstance.InstanceState = value;
 
                                                     break;
 
@@ -973,7 +968,7 @@ namespace DataAccess
 
                                         }
 
-                                        roleinstancelist.Add(roleinstnace);
+                                        roleinstancelist.Add(roleinstance);
                                     }
 
                                     deploymentproperty.RoleInstanceList = roleinstancelist;
@@ -1073,7 +1068,6 @@ namespace DataAccess
                 // file yields 1,336 characters.
                 string ConfigEncode = Convert.ToBase64String(binfile);
 
-                string ConfigEncode1 = ConfigEncode;
 
                 // convert the label to base64
                 byte[] labelbyte = Encoding.Default.GetBytes(Label);
@@ -1083,9 +1077,8 @@ namespace DataAccess
                 // The arguments follow the template's order: name, package URL, label, then
                 // configuration. Label already holds the base64 form at this point, so the
                 // original text is no longer available in this method.
-                var bodystr = string.Format(body, DeployName, PkgUrl, Label, ConfigEncode1);
+                var bodystr = string.Format(body, DeployName, PkgUrl, Label, ConfigEncode);
 
-                var returnvalue = string.Empty;
 
                 NameValueCollection headers = new NameValueCollection();
 
@@ -1232,11 +1225,11 @@ namespace DataAccess
                     // 1.6 Convert the response to meaningful data
                     if (httpresult != null)
                     {
-                        var httpresultstring = (HttpWebResponse)httpresponse;
+                        var hresponse = (HttpWebResponse)httpresponse;
 
                         // DeleteDeployment succeeds only on 202 Accepted. Removal of the slot's
                         // deployment happens asynchronously after that.
-                        result.IsOperationSuccessful = httpresultstring.StatusCode.Equals(HttpStatusCode.Accepted);
+                        result.IsOperationSuccessful = hresponse.StatusCode.Equals(HttpStatusCode.Accepted);
                     }
                 }
 
@@ -1313,15 +1306,14 @@ namespace DataAccess
                                     ServiceName + "/deploymentslots/" + DeploymentSlot + "/?comp=config";
 
                     //encode .cscfg file
-                    byte[] encodeddatebyte = Encoding.UTF8.GetBytes(ConfigFile);
+                    byte[] encodeddatabyte = Encoding.UTF8.GetBytes(ConfigFile);
 
-                    string encodeddata = Convert.ToBase64String(encodeddatebyte);
+                    string encodeddata = Convert.ToBase64String(encodeddatabyte);
 
                     // The base64 text contains only letters, digits, '+', '/' and '=', so it needs
                     // no XML escaping inside Configuration.
                     string bodystr = string.Format(body, encodeddata);
 
-                    var returnvalue = string.Empty;
 
                     WebResponse httpresponse = null;
 
@@ -1402,7 +1394,7 @@ namespace DataAccess
         #region GetOperationStatus
         
         /// <summary>
-        /// GetOperationStatue
+        /// GetOperationStatus
         /// </summary>
         /// <param name="SubscriptionID">Windows Azure subscription ID</param>
         /// <param name="CertificatePath">Windows Azure certificate path</param>
@@ -1455,7 +1447,6 @@ namespace DataAccess
                     // result with the parse exception in Error.
                     if (httpresult != null)
                     {
-                        var hostservicelist = new List<HostedService>();
 
                         //Convert xml to OperationStatus
                         var root = XElement.Parse(httpresult);
@@ -1598,11 +1589,6 @@ namespace DataAccess
                           "  <Status>" + Status + "</Status>" + "</UpdateDeploymentStatus>";
 
 
-
-            string bodystr = body;
-
-            var returnvalue = string.Empty;
-
             WebResponse httpresponse = null;
 
             try
@@ -1625,7 +1611,7 @@ namespace DataAccess
 
                 // ContentLength equals the UTF-8 byte count of the body, which matches what the
                 // BOM-less StreamWriter writes.
-                httprequest.ContentLength = System.Text.Encoding.UTF8.GetBytes(bodystr).Length;
+                httprequest.ContentLength = System.Text.Encoding.UTF8.GetBytes(body).Length;
 
                 if (headers != null)
                 {
@@ -1634,7 +1620,7 @@ namespace DataAccess
 
                 using (StreamWriter mstream = new StreamWriter(httprequest.GetRequestStream()))
                 {
-                    mstream.Write(bodystr);
+                    mstream.Write(body);
 
                     mstream.Close();
                 }
