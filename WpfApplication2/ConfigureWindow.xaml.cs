@@ -26,7 +26,7 @@ namespace WpfApplication2
         /// <summary>
         /// Snapshot of the text first shown, compared on save to decide whether anything changed.
         /// </summary>
-        private string tempFile;
+        private string originalText;
 
         Storyboard startbusy;
         Storyboard stopbusy; 
@@ -43,8 +43,8 @@ namespace WpfApplication2
             serviceController.ChangeConfigFileComplete += new ServiceController.ServiceControllerEventHandler(serviceController_ChangeConfigFileComplete);
             // The configuration arrives as base64 and is shown decoded, so edits and replacements
             // are plain text.
-            TextBoxConfigrefile.Text = HelperClass.ConvertBase64toString(DeployProperty.Configuration);
-            tempFile = TextBoxConfigrefile.Text;
+            TextBoxConfigFile.Text = HelperClass.ConvertBase64toString(DeployProperty.Configuration);
+            originalText = TextBoxConfigFile.Text;
             // Both storyboards are looked up once here; ShowMask and HideMask use the same
             // instances.
             startbusy = (Storyboard)this.FindResource("StartBusy");
@@ -91,7 +91,7 @@ namespace WpfApplication2
                 StreamReader sr = new StreamReader(TextBoxFileLocation.Text);
                 string settingsfile = sr.ReadToEnd();
                 sr.Close();
-                TextBoxConfigrefile.Text = settingsfile;
+                TextBoxConfigFile.Text = settingsfile;
             }
             catch (Exception ex)
             {
@@ -124,7 +124,7 @@ namespace WpfApplication2
                     StreamReader sr = new StreamReader(TextBoxFileLocation.Text);
                     string settingsfile = sr.ReadToEnd();
                     sr.Close();
-                    TextBoxConfigrefile.Text = settingsfile;
+                    TextBoxConfigFile.Text = settingsfile;
                 }
                 catch (Exception ex)
                 {
@@ -143,7 +143,7 @@ namespace WpfApplication2
                 StreamReader sr = new StreamReader(TextBoxFileLocation.Text);
                 string settingsfile = sr.ReadToEnd();
                 sr.Close();
-                TextBoxConfigrefile.Text = settingsfile;
+                TextBoxConfigFile.Text = settingsfile;
             }
             catch (Exception ex)
             {
@@ -158,7 +158,7 @@ namespace WpfApplication2
         private void BtnSave_Click(object sender, RoutedEventArgs e)
         {
 
-            if (!tempFile.Equals(TextBoxConfigrefile.Text))
+            if (!originalText.Equals(TextBoxConfigFile.Text))
             {
                 // The mask blocks input until the completion handler hides it, preventing a second
                 // request.
@@ -167,7 +167,7 @@ namespace WpfApplication2
                                                                App.CertificatePath,
                                                                ServiceName,
                                                                DeployProperty.DeploymentSlot,
-                                                               TextBoxConfigrefile.Text,
+                                                               TextBoxConfigFile.Text,
                                                                null);
             }
             else

@@ -290,7 +290,7 @@ namespace WpfApplication2
                 TextBlockStagingStatus.Text = StagingProperty.Status;                
                 TextBoxStagingLabel.Text = StagingProperty.Label;
                 
-                ButtonStagingDeploy.Visibility = Visibility.Visible;
+                ButtonStagingUpgrade.Visibility = Visibility.Visible;
                 ButtonStagingStatus.Visibility = Visibility.Visible;
                 BtnStagingDelete.Visibility = Visibility.Visible;
                 BtnStagingConfigure.Visibility = Visibility.Visible;
@@ -310,7 +310,7 @@ namespace WpfApplication2
                 // slot.
                 ButtonSwap.Visibility = Visibility.Hidden;
 
-                ButtonStagingDeploy.Visibility = Visibility.Hidden;
+                ButtonStagingUpgrade.Visibility = Visibility.Hidden;
                 ButtonStagingStatus.Visibility = Visibility.Hidden;
                 BtnStagingDelete.Visibility = Visibility.Hidden;
                 BtnStagingConfigure.Visibility = Visibility.Hidden;
@@ -464,7 +464,7 @@ namespace WpfApplication2
             }   
         }
 
-        private void ButtonStagingDeploy_Click(object sender, RoutedEventArgs e)
+        private void ButtonStagingUpgrade_Click(object sender, RoutedEventArgs e)
         {
             UpgradeDeploymentWindow upgradeDeploymentWindow = new UpgradeDeploymentWindow(StagingProperty, ServiceName);
             upgradeDeploymentWindow.Owner = Window.GetWindow(this);

@@ -40,10 +40,9 @@ namespace WpfApplication2
             TextBoxServiceName.Text = Serviceproperty.ServiceName;
             TextBoxUrl.Text = Serviceproperty.Url;
             TextBoxDescription.Text = Serviceproperty.Description;
-            String sAux = Serviceproperty.Label;
-            TextBoxLabel.Text = sAux;
+            TextBoxLabel.Text = Serviceproperty.Label;
             TextBoxLocation.Text = Serviceproperty.Location;
-            TexBoxAffinityGp.Text = Serviceproperty.AffinityGroup;
+            TextBoxAffinityGroup.Text = Serviceproperty.AffinityGroup;
             
             // The grid shows the deployment list as given, not a copy.
             DataGridDeployment.ItemsSource = Serviceproperty.DeploymentPropertyList;
