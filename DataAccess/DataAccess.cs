@@ -91,7 +91,6 @@ namespace DataAccess
                 string bodystr = string.Format(body, mode, PkgURL, ConfigEncode, Label, RoletoUpgrade);
 
                 //5. prepare the http headers
-
                 NameValueCollection headers = new NameValueCollection();
                 // Every request carries the same x-ms-version header, which selects the request
                 // and response formats the XML here is written for.
@@ -1068,7 +1067,6 @@ namespace DataAccess
                 // file yields 1,336 characters.
                 string ConfigEncode = Convert.ToBase64String(binfile);
 
-
                 // convert the label to base64
                 byte[] labelbyte = Encoding.Default.GetBytes(Label);
 
@@ -1078,7 +1076,6 @@ namespace DataAccess
                 // configuration. Label already holds the base64 form at this point, so the
                 // original text is no longer available in this method.
                 var bodystr = string.Format(body, DeployName, PkgUrl, Label, ConfigEncode);
-
 
                 NameValueCollection headers = new NameValueCollection();
 
@@ -1314,7 +1311,6 @@ namespace DataAccess
                     // no XML escaping inside Configuration.
                     string bodystr = string.Format(body, encodeddata);
 
-
                     WebResponse httpresponse = null;
 
                     try
@@ -1447,7 +1443,6 @@ namespace DataAccess
                     // result with the parse exception in Error.
                     if (httpresult != null)
                     {
-
                         //Convert xml to OperationStatus
                         var root = XElement.Parse(httpresult);
 
